@@ -1,5 +1,6 @@
 using System;
 using System.Resources;
+using System.Runtime.ExceptionServices;
 
 using Exception = System.Exception;
 
@@ -11,11 +12,20 @@ namespace Norroza
     public static class ExceptionHandler
     {
         /// <summary>
-        /// Currently does nothing for any category, so every exception passed here is absorbed
-        /// whatever category is given.
+        /// Handles the exception as its category says: Absorb absorbs it, Log_Absorb logs it and
+        /// absorbs it, Log_Rethrow logs it and throws it on with its stack trace.
         /// </summary>
         public static void HandleException(Exception ex, ExceptionCategory category)
         {
+            if (category != ExceptionCategory.Absorb)
+            {
+                LoggingHandler.Log(ex.ToString(), EventSeverity.Error);
+            }
+
+            if (category == ExceptionCategory.Log_Rethrow)
+            {
+                ExceptionDispatchInfo.Capture(ex).Throw();
+            }
         }
     }
 

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+
 namespace Norroza
 {
     /// <summary>
@@ -25,6 +27,8 @@ namespace Norroza
         /// <param name="severity"></param>
         public static void Log (string message, EventSeverity severity)
         {
+            // Trace hands the message to the listeners that the calling program configures.
+            Trace.WriteLine (message, severity.ToString ());
         }
         #endregion
     }

@@ -27,7 +27,7 @@ namespace Norroza.PDF101.Client {
             return manufacturerKey.CreateSubKey("PDF101");
         }
 
-        protected override UIntPtr GetApplicationKey(UIntPtr manufacturerKey) {
+        protected override nuint GetApplicationKey(nuint manufacturerKey) {
             return RegistryUtility.RegCreateSubKeyHandle(manufacturerKey, "PDF101");
         }
 

@@ -32,8 +32,8 @@ namespace Norroza.PDF101.Client {
         private void ValidateCaptures() {
             string pdfFilename = null;
 
-            if((_captureInfo.Captures != null) && _captureInfo.Captures.ContainsKey(CaptureType.Pdf)) {
-                pdfFilename = _captureInfo.Captures[CaptureType.Pdf];
+            if((_captureInfo.Captures != null) && _captureInfo.Captures.ContainsKey(CaptureType.PDF)) {
+                pdfFilename = _captureInfo.Captures[CaptureType.PDF];
             }
 
             // If nothing is passed to us; exit stage left
@@ -165,7 +165,7 @@ namespace Norroza.PDF101.Client {
 
                 if(result.Equals(DialogResult.OK)) {
                     string filename = RationalizeLocation(saveFLD.FileName, true);
-                    _textBoxSaveLocation.Text = filename;
+                    _textBoxSaveLocation.Text = Path.Combine(Path.GetDirectoryName(saveFLD.FileName), filename);
                 }
             }
         }
@@ -193,7 +193,7 @@ namespace Norroza.PDF101.Client {
                 }
             }
 
-            File.Move(_captureInfo.Captures[CaptureType.Pdf], _textBoxSaveLocation.Text);
+            File.Move(_captureInfo.Captures[CaptureType.PDF], _textBoxSaveLocation.Text);
             ClearTemporaryOutput();
 
             Settings.Default.OpenAfterSave = _checkBoxOpenAfterSave.Checked;
