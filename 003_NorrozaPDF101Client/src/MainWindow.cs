@@ -95,7 +95,7 @@ namespace Norroza.PDF101.Client {
             string ret = Regex.Replace(path, @"(http|https|ftp|news)s?:\/+", string.Empty, RegexOptions.IgnoreCase);
 
             if(stripExtension) {
-                ret = Path.Combine(Path.GetDirectoryName(ret), Path.GetFileNameWithoutExtension(ret));
+                ret = Path.ChangeExtension(ret, null);
             }
 
             if(!Path.HasExtension(ret) || !Path.GetExtension(ret).ToLower().Equals(".pdf")) {
@@ -118,7 +118,7 @@ namespace Norroza.PDF101.Client {
             }
 
             // If filename is blank; stick it in as Untitled.pdf
-            if(string.IsNullOrEmpty(ret) || index == 0) {
+            if(string.IsNullOrEmpty(Path.GetFileNameWithoutExtension(ret)) || index == 0) {
                 ret = "Untitled.pdf";
             }
 

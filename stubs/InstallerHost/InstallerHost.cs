@@ -19,7 +19,9 @@ namespace Norroza.Stubs
             string[] steps = args.Contains("/u")
                 ? new[] { "OnBeforeUninstall", "OnAfterUninstall" }
                 : new[] { "OnBeforeInstall", "OnAfterInstall" };
-            string[] context = args.Where(arg => arg.StartsWith("/TARGETDIR=")).ToArray();
+            // Mono's InstallContext lower-cases the command line that it parses, folder names
+            // included, so the parameter is handed on as it was given.
+            string targetDir = args.First(arg => arg.StartsWith("/TARGETDIR=")).Substring("/TARGETDIR=".Length);
 
             foreach (Type type in Assembly.LoadFrom(args.Last()).GetTypes())
             {
@@ -30,7 +32,8 @@ namespace Norroza.Stubs
                 }
 
                 Installer installer = (Installer)Activator.CreateInstance(type);
-                installer.Context = new InstallContext(null, context);
+                installer.Context = new InstallContext(null, new string[0]);
+                installer.Context.Parameters["TARGETDIR"] = targetDir;
                 IDictionary savedState = new Hashtable();
                 foreach (string step in steps)
                 {
