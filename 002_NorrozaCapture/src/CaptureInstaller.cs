@@ -326,6 +326,11 @@ namespace Norroza.Capture
                     1,
                     RegistryValueKind.DWord
                 );
+
+                defaultsKey.Close();
+                applicationKey.Close();
+                manufacturerKey.Close();
+                softwareKey.Close();
             }
 
             // Runs after the defaults are written, so an override can replace any of them.
@@ -415,9 +420,11 @@ namespace Norroza.Capture
                     nuint applicationKey = GetApplicationKey(manufacturerKey);
 
                     RegistryUtility.RegDeleteSubKey(applicationKey, "Defaults");
+                    // An empty subkey name deletes the key that the handle names, whatever name an
+                    // overridden GetApplicationKey gave it.
+                    RegistryUtility.RegDeleteSubKey(applicationKey, "");
                     RegistryUtility.RegCloseKey(applicationKey);
 
-                    RegistryUtility.RegDeleteSubKey(manufacturerKey, "PDF101");
                     RegistryUtility.RegCloseKey(manufacturerKey);
 
                     RegistryUtility.RegDeleteSubKey(softwareKey, "Norroza Technologies");
@@ -446,8 +453,11 @@ namespace Norroza.Capture
                         // yields "Norroza Capture". Only this subtree is deleted; the
                         // manufacturer key stays.
                         string applicationName = application.Name.Substring(application.Name.LastIndexOf('\\') + 1);
+                        application.Close();
                         manufacturer.DeleteSubKeyTree(applicationName);
+                        manufacturer.Close();
                     }
+                    software.Close();
                 }
                 catch
                 {

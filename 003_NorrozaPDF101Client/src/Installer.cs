@@ -81,6 +81,10 @@ namespace Norroza.PDF101.Client {
                 applicationKey.SetValue("Transfer Mode", 0, RegistryValueKind.DWord);
                 applicationKey.SetValue("Target Window Title", "PDF101", RegistryValueKind.String);
                 applicationKey.SetValue("PDF: Hide page", 0, RegistryValueKind.DWord);
+
+                applicationKey.Close();
+                norrozaSubKey.Close();
+                hkey_LOCAL_MACHINE_SOFTWARE.Close();
             }
         }
 

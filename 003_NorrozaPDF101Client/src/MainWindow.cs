@@ -179,21 +179,30 @@ namespace Norroza.PDF101.Client {
             // back.
             ToggleComponentEnablement();
 
-            // if file already exists; remove it
-            if(File.Exists(_textBoxSaveLocation.Text)) {
-                DialogResult result = MessageBox.Show(this, "File already exists.  Do you want to replace the existing file?", "Overwrite File?", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
+            try {
+                // if file already exists; remove it
+                if(File.Exists(_textBoxSaveLocation.Text)) {
+                    DialogResult result = MessageBox.Show(this, "File already exists.  Do you want to replace the existing file?", "Overwrite File?", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
 
-                if(result.Equals(DialogResult.Cancel)) {
-                    ToggleComponentEnablement();
-                    return;
-                } else {
-                    // File.Move throws if the destination exists, so the old file is deleted
-                    // first.
-                    File.Delete(_textBoxSaveLocation.Text);
+                    if(result.Equals(DialogResult.Cancel)) {
+                        ToggleComponentEnablement();
+                        return;
+                    } else {
+                        // File.Move throws if the destination exists, so the old file is deleted
+                        // first.
+                        File.Delete(_textBoxSaveLocation.Text);
+                    }
                 }
+
+                File.Move(_captureInfo.Captures[CaptureType.PDF], _textBoxSaveLocation.Text);
+            } catch(Exception ex) {
+                // A failed delete or move (locked file, missing folder) leaves the capture in place,
+                // so the user may pick another location.
+                MessageBox.Show(this, ex.Message, "Save Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                ToggleComponentEnablement();
+                return;
             }
 
-            File.Move(_captureInfo.Captures[CaptureType.PDF], _textBoxSaveLocation.Text);
             ClearTemporaryOutput();
 
             Settings.Default.OpenAfterSave = _checkBoxOpenAfterSave.Checked;

@@ -44,6 +44,7 @@ namespace Norroza.Tests
         {
             Assert.Equal(PathExtensions.CombineSafe("/tmp/out", "a.pdf"), PathExtensions.CombineSafe("/tmp/out/", "a.pdf"));
             Assert.Equal("/tmp/out/", PathExtensions.PreparePath("/tmp/out//"));
+            Assert.Equal("/a.pdf", PathExtensions.CombineSafe("/", "a.pdf"));
         }
 
         [Fact]

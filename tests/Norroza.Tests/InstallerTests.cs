@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Norroza.Capture;
 using Norroza.PDF101.Client;
 using Norroza.Stubs;
 using Xunit;
@@ -30,20 +31,20 @@ namespace Norroza.Tests
             return Path.Combine(_registry, "HKEY_LOCAL_MACHINE", "Software", "Norroza Technologies", subKey);
         }
 
-        private void RunSetup(params string[] args)
+        private void RunSetup(Type installer, params string[] args)
         {
             File.WriteAllText(_log, "");
             string[] command = new string[args.Length + 2];
             args.CopyTo(command, 0);
             command[args.Length] = "/TARGETDIR=" + _target + "/";
-            command[args.Length + 1] = typeof(Installer).Assembly.Location;
+            command[args.Length + 1] = installer.Assembly.Location;
             InstallerHost.Main(command);
         }
 
         [Fact]
         public void InstallWritesTheValuesThenSetsUpTheDriverAndTheService()
         {
-            RunSetup();
+            RunSetup(typeof(Installer));
 
             Assert.Equal("REG_DWORD 1\n", File.ReadAllText(Path.Combine(Key("PDF101"), "Defaults", "TIFF: Multipage")));
             Assert.Equal("REG_DWORD 0\n", File.ReadAllText(Path.Combine(Key("PDF101"), "Defaults", "REDIRECT: Enabled")));
@@ -62,13 +63,19 @@ namespace Norroza.Tests
         [Fact]
         public void UninstallRemovesTheServiceTheDriverAndTheKeys()
         {
-            RunSetup();
-            RunSetup("/u");
+            RunSetup(typeof(Installer));
+            RunSetup(typeof(Installer), "/u");
 
             Assert.Equal(
                 "srvinst.exe uninstall in " + Path.Combine(_target, "Driver") + "\nsetupdrv.exe /U in " + Path.Combine(_target, "Driver") + "\n",
                 File.ReadAllText(_log));
             Assert.False(Directory.Exists(Key("PDF101")));
+
+            // The capture installer on its own removes its own application key, then the emptied
+            // manufacturer key.
+            RunSetup(typeof(CaptureInstaller));
+            RunSetup(typeof(CaptureInstaller), "/u");
+            Assert.False(Directory.Exists(Key("")));
         }
     }
 }

@@ -36,9 +36,10 @@ namespace Norroza.IO
             string mPath = path;
 
             // Both the primary and alternate separators are checked, so either slash style is
-            // trimmed.
-            if (mPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ||
-                mPath.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+            // trimmed. A root such as @"C:\" or "/" keeps its separator, so it stays rooted.
+            if ((mPath.EndsWith(Path.DirectorySeparatorChar.ToString()) ||
+                mPath.EndsWith(Path.AltDirectorySeparatorChar.ToString())) &&
+                mPath != Path.GetPathRoot(mPath))
             {
                 // Only one trailing separator is removed: @"C:\Temp\\" becomes @"C:\Temp\". A null
                 // path throws NullReferenceException and an empty path is returned unchanged.
