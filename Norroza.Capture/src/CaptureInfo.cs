@@ -239,10 +239,10 @@ namespace Norroza.Capture
                         sb.Append(key);
                         sb.Append(": ");
 
-                        object fileName = dictionary[key];
+                        string fileName = dictionary[key];
                         if (fileName != null)
                         {
-                            sb.AppendLine(dictionary[key]);
+                            sb.AppendLine(fileName);
                         }
                         else
                         {

@@ -1,11 +1,14 @@
 namespace Norroza.PDF101.Client {
     using Norroza.Capture;
+    using Norroza.Interop;
     using Norroza.Licensing;
     using Norroza.PDF101.Client.Properties;
     using System;
     using System.Diagnostics;
     using System.Drawing;
+    using System.Drawing.Printing;
     using System.IO;
+    using System.Runtime.InteropServices;
     using System.Text.RegularExpressions;
     using System.Windows.Forms;
 
@@ -226,29 +229,29 @@ namespace Norroza.PDF101.Client {
         }
 
         private void _buttonProperties_Click(object sender, EventArgs e) {
-            System.Drawing.Printing.PrinterSettings ps = new System.Drawing.Printing.PrinterSettings();
+            PrinterSettings ps = new PrinterSettings();
             ps.PrinterName = "Norroza Capture";
 
             // GetHdevmode returns a global handle that the caller must free with GlobalFree.
             IntPtr hDevMode = ps.GetHdevmode(ps.DefaultPageSettings);
-            IntPtr nDevMode = Norroza.Interop.Win32Common.GlobalLock(hDevMode);
+            IntPtr pDevMode = Win32Common.GlobalLock(hDevMode);
 
             // Mode 0 asks only for the size in bytes of the DEVMODE buffer.
-            int nBytes = Norroza.Interop.Win32Common.DocumentProperties(this.Handle, IntPtr.Zero, ps.PrinterName, nDevMode, ref nDevMode, 0);
+            int nBytes = Win32Common.DocumentProperties(this.Handle, IntPtr.Zero, ps.PrinterName, pDevMode, ref pDevMode, 0);
 
-            IntPtr prtHgDevMode = System.Runtime.InteropServices.Marshal.AllocHGlobal(nBytes);
+            IntPtr prtHgDevMode = Marshal.AllocHGlobal(nBytes);
 
             // 14 is DM_IN_BUFFER | DM_IN_PROMPT | DM_OUT_BUFFER: the call shows the printer's
             // properties dialog and writes the result into prtHgDevMode.
-            Norroza.Interop.Win32Common.DocumentProperties(this.Handle, IntPtr.Zero, ps.PrinterName, prtHgDevMode, ref nDevMode, 14);
+            Win32Common.DocumentProperties(this.Handle, IntPtr.Zero, ps.PrinterName, prtHgDevMode, ref pDevMode, 14);
 
-            Norroza.Interop.Win32Common.GlobalUnlock(hDevMode);
+            Win32Common.GlobalUnlock(hDevMode);
             ps.SetHdevmode(prtHgDevMode);
             ps.DefaultPageSettings.SetHdevmode(prtHgDevMode);
 
             // Both buffers are freed only after both SetHdevmode calls have read them.
-            Norroza.Interop.Win32Common.GlobalFree(hDevMode);
-            System.Runtime.InteropServices.Marshal.FreeHGlobal(prtHgDevMode);
+            Win32Common.GlobalFree(hDevMode);
+            Marshal.FreeHGlobal(prtHgDevMode);
         }
         #endregion
 

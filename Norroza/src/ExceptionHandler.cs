@@ -1,8 +1,5 @@
 using System;
-using System.Resources;
 using System.Runtime.ExceptionServices;
-
-using Exception = System.Exception;
 
 namespace Norroza
 {
